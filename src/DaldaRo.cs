@@ -93,7 +93,7 @@ public sealed partial class UpdateEngine:IDisposable
         // This 60-second limit covers only the body read. The 40-second client timeout on
         // HttpClient still applies while headers are awaited.
         timeout.CancelAfter(TimeSpan.FromSeconds(60));
-        await using var input=await response.Content.ReadAsStreamAsync(timeout.Token);
+        using var input=await response.Content.ReadAsStreamAsync(timeout.Token);
         using var ms=new MemoryStream();
         var buffer=new byte[8192];
         int n;
@@ -110,7 +110,7 @@ public sealed partial class UpdateEngine:IDisposable
     public static async Task<bool> Matches(string path,ReleaseFile f,CancellationToken ct)
     {
         if(!File.Exists(path)||new FileInfo(path).Length!=f.Size)return false;
-        await using var input=File.OpenRead(path);
+        using var input=File.OpenRead(path);
         return Convert.ToHexString(await SHA256.HashDataAsync(input,ct)).Equals(f.Sha256,StringComparison.OrdinalIgnoreCase);
     }
 
@@ -247,14 +247,14 @@ public static class WebView2Runtime
         try
         {
             using(var http=new HttpClient{Timeout=TimeSpan.FromMinutes(2)})
-            await using(var output=File.Create(installer))
-            await using(var input=await http.GetStreamAsync(Bootstrapper))
+            using(var output=File.Create(installer))
+            using(var input=await http.GetStreamAsync(Bootstrapper))
                 await input.CopyToAsync(output);
             // The installer is held open with read-only sharing, so it cannot be rewritten between
             // the signature check and the launch.
             using var hold=new FileStream(installer,FileMode.Open,FileAccess.Read,FileShare.Read);
             using var cert=new X509Certificate2(X509Certificate.CreateFromSignedFile(installer));
-            if(SignatureValid(installer)&&cert.SubjectName.EnumerateRelativeDistinguishedNames().Any(r=>!r.HasMultipleElements&&r.GetSingleElementType().Value=="2.5.4.10"&&r.GetSingleElementValue()=="Microsoft Corporation"))
+            if(SignatureValid(installer)&&cert.SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).Split('\n').Any(r=>r.TrimEnd('\r')=="O=Microsoft Corporation"))
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(installer,"/silent /install"){UseShellExecute=false,CreateNoWindow=true})?.Dispose();
         }
         // Network or signature problems must not stop the launcher.

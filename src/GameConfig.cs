@@ -26,7 +26,7 @@ public static class GameConfig
     public static string Merge(string original, IReadOnlyDictionary<string, string> values)
     {
         // Copied so each key can be removed once written; whatever remains is appended at the end.
-        var wanted = new Dictionary<string, string>(values, StringComparer.OrdinalIgnoreCase);
+        var wanted = values.ToDictionary(v => v.Key, v => v.Value, StringComparer.OrdinalIgnoreCase);
         var written = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         var output = new List<string>();
         foreach (var line in original.Replace("\r\n", "\n").Split('\n'))

@@ -61,9 +61,9 @@ public sealed class LauncherWindow : Form
                 if (File.Exists(settings))
                 {
                     var saved = File.ReadAllText(settings).Trim();
-                    // Only a fully qualified saved path replaces the default root, so a relative
+                    // Only a rooted saved path replaces the default root, so a relative
                     // or empty entry is ignored.
-                    if (Path.IsPathFullyQualified(saved)) root = saved;
+                    if (Path.IsPathRooted(saved)) root = saved;
                 }
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
@@ -99,7 +99,7 @@ public sealed class LauncherWindow : Form
         {
             // The folder cannot change while a check, a launch or a running game may be using it.
             if (busy || launching || gameActive) return;
-            using var picker = new FolderBrowserDialog { Description = "Mevcut Rion2 klasörünü veya yeni kurulum klasörünü seç", UseDescriptionForTitle = true, SelectedPath = root };
+            using var picker = new FolderBrowserDialog { Description = "Mevcut Rion2 klasörünü veya yeni kurulum klasörünü seç", SelectedPath = root };
             if (picker.ShowDialog(this) != DialogResult.OK) return;
             try
             {
@@ -146,7 +146,8 @@ public sealed class LauncherWindow : Form
     static Button Link(string text) => new TextLinkButton { Text = text, ForeColor = Palette.Ink, UseVisualStyleBackColor = false, FlatAppearance = { BorderSize = 0, MouseOverBackColor = Color.FromArgb(43, 47, 39), MouseDownBackColor = Color.FromArgb(55, 57, 45) } };
     void Open(string target)
     {
-        try { Process.Start(new ProcessStartInfo(target) { UseShellExecute = true }); }
+        // Mono's shell execute refuses folders and links on Linux, so there xdg-open is the shell.
+        try { Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", $"\"{target}\"") { UseShellExecute = false } : new ProcessStartInfo(target) { UseShellExecute = true }); }
         catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or IOException or UnauthorizedAccessException) { Failure("Bağlantı veya klasör açılamadı."); }
     }
     void FitWindow()
@@ -155,11 +156,12 @@ public sealed class LauncherWindow : Form
         // The scale is the DPI factor, but it shrinks so the window fits the working area with a
         // 32 px margin. At 144 DPI on a 1366x728 working area: min(1.5, 1.334, 1.071) = 1.071,
         // giving 1071x696.
-        float zoom = Math.Min(DeviceDpi / 96f, Math.Min((area.Width - 32) / 1000f, (area.Height - 32) / 650f));
+        float dpi;
+        using (var screen = Graphics.FromHwnd(IntPtr.Zero)) dpi = screen.DpiX;
+        float zoom = Math.Min(dpi / 96f, Math.Min((area.Width - 32) / 1000f, (area.Height - 32) / 650f));
         ClientSize = new Size((int)(1000 * zoom), (int)(650 * zoom));
         LayoutContent();
     }
-    protected override void OnDpiChanged(DpiChangedEventArgs e) { base.OnDpiChanged(e); FitWindow(); }
     protected override void OnResize(EventArgs e)
     {
         base.OnResize(e);
@@ -332,7 +334,7 @@ public sealed class LauncherWindow : Form
         try
         {
             if (GameRunning()) throw new IOException("Güncelleme kontrolü için önce oyunu kapat.");
-            using var updater = new UpdateEngine(key);
+            using var updater = new UpdateEngine(key, null, Environment.GetEnvironmentVariable("DALDARO_UPDATE_ORIGIN") is { Length: > 0 } origin ? new Uri(origin) : null);
             verifiedRelease = await updater.Update(root, Reporter(epoch), stop.Token);
             // The epoch moves past this run before the ready text is set, so a report still queued
             // cannot write over it.
