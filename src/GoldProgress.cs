@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Drawing;
-using LDW = System.Drawing.Drawing2D;
+using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 namespace DaldaRo;
 sealed class GoldProgress : Control
@@ -28,7 +28,7 @@ sealed class GoldProgress : Control
     protected override void OnPaint(PaintEventArgs e)
     {
         if (Width <= 0 || Height <= 0) return; e.Graphics.Clear(Color.FromArgb(45, 47, 39));
-        using var brush = new LDW.LinearGradientBrush(ClientRectangle, Color.FromArgb(143, 110, 49), Color.FromArgb(238, 208, 144), 0f);
+        using var brush = new LinearGradientBrush(ClientRectangle, Color.FromArgb(143, 110, 49), Color.FromArgb(238, 208, 144), 0f);
         // The quarter-width segment starts off the left edge, at offset minus its width.
         if (indeterminate) e.Graphics.FillRectangle(brush, offset - Width / 4, 0, Width / 4, Height);
         else e.Graphics.FillRectangle(brush, 0, 0, (int)(Width * value), Height);
