@@ -89,13 +89,13 @@ public sealed class SettingsDialog : Form
         foreach (var (l, c) in new[] { (musicLabel, music), (effectsLabel, effects) })
         { Put(l, 30, row, 200, 36); Put(c, 238, row, 292, 36); row += 44; }
         Put(other, 30, 396, 200, 20); Put(cursor, 30, 420, 300, 30); Put(defaults, 30, 466, 160, 36); Put(cancel, 238, 466, 120, 36); Put(save, 370, 460, 160, 46);
-        title.Font = Bt(24, FontStyle.Bold, "Georgia"); subtitle.Font = Bt(13);
-        graphics.Font = sound.Font = other.Font = Bt(12, FontStyle.Bold);
-        Font small = Bt(15);
+        title.Font = Px(24, FontStyle.Bold, "Georgia"); subtitle.Font = Px(13);
+        graphics.Font = sound.Font = other.Font = Px(12, FontStyle.Bold);
+        Font small = Px(15);
         foreach (var c in new Control[] { resolutionLabel, modeLabel, shadowLabel, musicLabel, effectsLabel, resolution, mode, shadow, music, effects, cursor, defaults, cancel })
             c.Font = small;
         foreach (var l in new Label[] { resolutionLabel, modeLabel, shadowLabel, musicLabel, effectsLabel }) l.TextAlign = ContentAlignment.MiddleLeft;
-        save.Font = Bt(16, FontStyle.Bold); close.Font = Bt(23);
+        save.Font = Px(16, FontStyle.Bold); close.Font = Px(23);
     }
     protected override void OnPaintBackground(PaintEventArgs e)
     {
@@ -117,11 +117,11 @@ public sealed class SettingsDialog : Form
         }
     }
     /// <summary>
-    /// Every font made by Bt is owned here and disposed along with the form.
+    /// Every font made by Px is owned here and disposed along with the form.
     /// </summary>
     protected override void Dispose(bool disposing) { if (disposing) foreach (var f in fonts) f.Dispose(); base.Dispose(disposing); }
     /// <summary>
     /// Fonts are sized in pixels scaled by s and recorded so Dispose can free them.
     /// </summary>
-    Font Bt(float px, FontStyle style = FontStyle.Regular, string family = "Segoe UI") { var f = new Font(family, px * s, style, GraphicsUnit.Pixel); fonts.Add(f); return f; }
+    Font Px(float px, FontStyle style = FontStyle.Regular, string family = "Segoe UI") { var f = new Font(family, px * s, style, GraphicsUnit.Pixel); fonts.Add(f); return f; }
 }
