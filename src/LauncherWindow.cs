@@ -71,8 +71,8 @@ public sealed class LauncherWindow : Form
         var asm = Assembly.GetExecutingAssembly();
         using (var iconStream = asm.GetManifestResourceStream("DaldaRo.Assets.app.ico"))
             Icon = new Icon(iconStream!);
-        using (var schemaKey = asm.GetManifestResourceStream("DaldaRo.Assets.update-public.pem")!)
-        using (var schemaReader = new StreamReader(schemaKey)) key = schemaReader.ReadToEnd();
+        using (var keyStream = asm.GetManifestResourceStream("DaldaRo.Assets.update-public.pem")!)
+        using (var keyReader = new StreamReader(keyStream)) key = keyReader.ReadToEnd();
         using (var logoStream = asm.GetManifestResourceStream("DaldaRo.Assets.logo.png")!)
         using (var source = Image.FromStream(logoStream)) logo.Image = new Bitmap(source);
         using (var sceneStream = asm.GetManifestResourceStream("DaldaRo.Assets.background.png")!)
