@@ -68,8 +68,8 @@ public static class GameConfig
         if (text.Contains('.') && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var linear)) return Math.Clamp(linear, 0, 1);
         // Non-decimal integers are treated as an older scale: 5 gives 10^0 = 1, 0 or below gives
         // silence, 3 gives 10^-0.4 ≈ 0.398.
-        if (!int.TryParse(text, out var oldMilliBels)) return 1;
-        return oldMilliBels <= 0 ? 0 : Math.Clamp(Math.Pow(10, -1 + oldMilliBels / 5.0), 0, 1);
+        if (!int.TryParse(text, out var oldLevel)) return 1;
+        return oldLevel <= 0 ? 0 : Math.Clamp(Math.Pow(10, -1 + oldLevel / 5.0), 0, 1);
     }
     /// <summary>
     /// Always three decimals with a dot, e.g. 0.5 -&gt; "0.500", so Music reads it back as linear.
