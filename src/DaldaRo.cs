@@ -146,7 +146,7 @@ public sealed partial class UpdateEngine:IDisposable
             if(f.PreserveExisting&&File.Exists(target))continue;
             if(await Matches(target,f,ct))continue;
             // Temp files are named by hash, so identical files in the list share one download. For
-            // that reason, deletion at line 156 uses Distinct.
+            // that reason, the final deletion uses Distinct.
             var temp=Path.Combine(cache,f.Sha256+".part");
             if(File.Exists(temp)&&(File.GetAttributes(temp)&FileAttributes.ReparsePoint)!=0)throw new InvalidDataException("İndirme dosyası bağlantı olamaz.");
             pending.Add((f,temp,target));
@@ -212,7 +212,7 @@ public static class WebView2Runtime
             Marshal.WriteInt32(info,0,4*p);
             Marshal.WriteIntPtr(info,p,path);
             Marshal.WriteInt32(data,0,size);
-            // At 3*p the field is set to 2, and at 3*p+8 (line 187) it is set to 1, the
+            // At 3*p the field is set to 2, and at 3*p+8 it is set to 1, the
             // file-choice value that makes fileAt read as a WINTRUST_FILE_INFO pointer.
             Marshal.WriteInt32(data,3*p,2);
             Marshal.WriteInt32(data,3*p+8,1);
@@ -255,7 +255,7 @@ public static class WebView2Runtime
             using var hold=new FileStream(installer,FileMode.Open,FileAccess.Read,FileShare.Read);
             using var cert=new X509Certificate2(X509Certificate.CreateFromSignedFile(installer));
             if(SignatureValid(installer)&&cert.SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).Split('\n').Any(r=>r.TrimEnd('\r')=="O=Microsoft Corporation"))
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(installer,"/silent /install"){UseShellExecute=false,CreateNoWindow=true})?.Dispose();
+                Process.Start(new ProcessStartInfo(installer,"/silent /install"){UseShellExecute=false,CreateNoWindow=true})?.Dispose();
         }
         // Network or signature problems must not stop the launcher.
         catch(Exception ex)when(ex is HttpRequestException or IOException or UnauthorizedAccessException or TaskCanceledException or CryptographicException or System.ComponentModel.Win32Exception){}
