@@ -1,8 +1,6 @@
 using System.Diagnostics;
-using System.Drawing.Drawing2D;
 using System.IO;
 using Microsoft.Win32;
-using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
