@@ -6,7 +6,7 @@ namespace DaldaRo;
 
 public sealed class LauncherWindow : Form
 {
-    readonly string settings, displayPreference, resolutionPreference;
+    readonly string installPreference, displayPreference, resolutionPreference;
     string root;
     readonly string key;
     readonly Image? scene;
@@ -47,7 +47,7 @@ public sealed class LauncherWindow : Form
         DoubleBuffered = true;
         MaximizeBox = false;
         var app = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Rion2");
-        settings = Path.Combine(app, "Launcher", "install-path.txt");
+        installPreference = Path.Combine(app, "Launcher", "install-path.txt");
         displayPreference = Path.Combine(app, "Launcher", "display-mode.txt");
         resolutionPreference = Path.Combine(app, "Launcher", "resolution.txt");
         root = Path.Combine(app, "Game");
@@ -58,9 +58,9 @@ public sealed class LauncherWindow : Form
                 // Fullscreen is the default: only a display file whose trimmed text is exactly
                 // "windowed" turns it off, and a missing file keeps it on.
                 fullscreen.Checked = !File.Exists(displayPreference) || File.ReadAllText(displayPreference).Trim() != "windowed";
-                if (File.Exists(settings))
+                if (File.Exists(installPreference))
                 {
-                    var saved = File.ReadAllText(settings).Trim();
+                    var saved = File.ReadAllText(installPreference).Trim();
                     // Only a rooted saved path replaces the default root, so a relative
                     // or empty entry is ignored.
                     if (Path.IsPathRooted(saved)) root = saved;
@@ -105,8 +105,8 @@ public sealed class LauncherWindow : Form
             {
                 // The setting is saved before root changes. If the write fails, the old folder
                 // stays in use.
-                Directory.CreateDirectory(Path.GetDirectoryName(settings)!);
-                File.WriteAllText(settings, picker.SelectedPath);
+                Directory.CreateDirectory(Path.GetDirectoryName(installPreference)!);
+                File.WriteAllText(installPreference, picker.SelectedPath);
                 root = picker.SelectedPath;
                 location.Text = "Kurulum: " + root;
                 await Check();
